@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+namespace Sampleinstallproject
+{
+    public class CreateErrorLogFile
+    {
+        const string LogFileName = "Errorlog.txt";
+
+        public void createerrorlogfiles()
+        {
+            string folder = Path.GetDirectoryName(Application.StartupPath) + "\\Logs";
+            Directory.CreateDirectory(folder);
+            if (!File.Exists(folder + "\\" + LogFileName))
+            {
+                File.Create(folder + "\\" + LogFileName).Dispose();
+            }
+        }
+
+        public void Errorlog(string folder, string message)
+        {
+            File.AppendAllText(folder + "\\" + LogFileName, DateTime.Now + " " + message + Environment.NewLine);
+        }
+    }
+}
