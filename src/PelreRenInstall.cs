@@ -121,7 +121,7 @@ namespace Melverex
             // Opens the registry key for the .NET Framework entry.
             List<string> lstnames = new List<string>();
             using (RegistryKey ndpKey =
-                RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").
+                Registry.LocalMachine.
                 OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in ndpKey.GetSubKeyNames())
@@ -169,7 +169,7 @@ namespace Melverex
                                 }
                                 else if (install == "1")
                                 {
-                                    if (subKeyName == "Full" && name.Contains("4.5"))
+                                    if (subKeyName.Equals("Full", StringComparison.OrdinalIgnoreCase) && name.Contains("4.5"))
                                     {
                                        
                                         version = "Installed";
