@@ -12,10 +12,7 @@ namespace Sampleinstallproject
         {
             string folder = Path.GetDirectoryName(Application.StartupPath) + "\\Logs";
             Directory.CreateDirectory(folder);
-            if (!File.Exists(folder + "\\" + LogFileName))
-            {
-                File.Create(folder + "\\" + LogFileName).Dispose();
-            }
+            File.AppendAllText(folder + "\\" + LogFileName, string.Empty);
         }
 
         public void Errorlog(string folder, string message)
