@@ -54,7 +54,7 @@ namespace PelreRenInstall.Tests
                 Assert.Equal(0, installer.ExitCode);
             }
             Assert.Equal(new[] { "Microsoft .NET Framework 4.5", LocalDBName, "PelreRen" }, DisplayNames());
-            Assert.All(Downloads, name => Assert.True(File.Exists(Path.Combine(Folder, name)), name));
+            Assert.Equal(Downloads, Downloaded());
             DateTime[] written = Downloads.Select(name => File.GetLastWriteTimeUtc(Path.Combine(Folder, name))).ToArray();
             Assert.True(written[0] <= written[1] && written[1] <= written[2]);
         }
@@ -69,7 +69,7 @@ namespace PelreRenInstall.Tests
                 Assert.Equal(0, installer.ExitCode);
             }
             Assert.Contains("PelreRen", DisplayNames());
-            Assert.Equal(new[] { "PelreRen.exe" }, Downloads.Where(name => File.Exists(Path.Combine(Folder, name))));
+            Assert.Equal(new[] { "PelreRen.exe" }, Downloaded());
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace PelreRenInstall.Tests
                 Xdotool("key Return");
                 Assert.True(installer.WaitForExit(30000));
             }
-            Assert.Empty(Downloads.Where(name => File.Exists(Path.Combine(Folder, name))));
+            Assert.Empty(Downloaded());
             Assert.Empty(DisplayNames());
         }
 
@@ -147,6 +147,11 @@ namespace PelreRenInstall.Tests
                 start.EnvironmentVariables["http_proxy"] = proxy;
             }
             return Process.Start(start);
+        }
+
+        static string[] Downloaded()
+        {
+            return Downloads.Where(name => File.Exists(Path.Combine(Folder, name))).ToArray();
         }
 
         static int Xdotool(string arguments)
