@@ -169,7 +169,7 @@ namespace Melverex
                                 }
                                 else if (install == "1")
                                 {
-                                    if (subKeyName.Equals("Full", StringComparison.OrdinalIgnoreCase) && name.Contains("4.5"))
+                                    if (subKeyName.Equals("Full", StringComparison.OrdinalIgnoreCase) && string.CompareOrdinal(name, "4.5") >= 0)
                                     {
                                        
                                         version = "Installed";

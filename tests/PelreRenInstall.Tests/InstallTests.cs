@@ -115,13 +115,15 @@ namespace PelreRenInstall.Tests
         }
 
         [Fact]
-        public void NetFramework45IsInstalledOnlyForAFullKeyWithA45VersionAndInstall1()
+        public void NetFramework45IsInstalledOnlyForAFullKeyWithVersion45OrLaterAndInstall1()
         {
             using (var form = new Melverex.PelreRenInstall())
             using (RegistryKey full = Registry.LocalMachine.CreateSubKey(Ndp + @"\v4\Full"))
             {
                 full.SetValue("Install", 1);
                 full.SetValue("Version", "4.5.51209");
+                Assert.Equal("Installed", form.GetVersionFromRegistry());
+                full.SetValue("Version", "4.8.04084");
                 Assert.Equal("Installed", form.GetVersionFromRegistry());
                 full.SetValue("Version", "4.0.30319");
                 Assert.Equal("", form.GetVersionFromRegistry());
