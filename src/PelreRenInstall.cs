@@ -94,6 +94,8 @@ namespace Melverex
                             Thread.Sleep(250);
 
                         }
+                        if (process.ExitCode != 0)
+                            LocalDBInstall = "No";
                         process.Dispose();
                         dotnetversiondownload();
 
@@ -104,6 +106,7 @@ namespace Melverex
             }
             catch (Exception objex)
             {
+                LocalDBInstall = "No";
                 Sampleinstallproject.CreateErrorLogFile objnew = new Sampleinstallproject.CreateErrorLogFile();
                 objnew.createerrorlogfiles();
                 objnew.Errorlog(Path.GetDirectoryName(Application.StartupPath) + "\\Logs", objex.Source.Length + objex.StackTrace + objex.Message);
@@ -226,6 +229,8 @@ namespace Melverex
                             Thread.Sleep(250);
 
                         }
+                        if (process.ExitCode != 0)
+                            LocalDBInstall = "No";
                         process.Dispose();
                         dotnetversiondownload();
 
@@ -236,6 +241,7 @@ namespace Melverex
             }
             catch (Exception objex)
             {
+                LocalDBInstall = "No";
                Sampleinstallproject.CreateErrorLogFile objnew = new Sampleinstallproject.CreateErrorLogFile();
                 objnew.createerrorlogfiles();
                 objnew.Errorlog(Path.GetDirectoryName(Application.StartupPath) + "\\Logs", objex.Source.Length + objex.StackTrace + objex.Message);
@@ -663,12 +669,15 @@ namespace Melverex
                             Application.DoEvents();
                             Thread.Sleep(250);
                         }
+                        if (process.ExitCode != 0)
+                            NetframeworkInstall = "No";
                         process.Dispose();
                         Projectinstallation();
 
                     }
                     catch (Exception objex)
                     {
+                        NetframeworkInstall = "No";
                         Sampleinstallproject.CreateErrorLogFile objnew = new Sampleinstallproject.CreateErrorLogFile();
                         objnew.createerrorlogfiles();
                         objnew.Errorlog(Path.GetDirectoryName(Application.StartupPath) + "\\Logs", objex.Source.Length + objex.StackTrace + objex.Message);
@@ -737,11 +746,11 @@ namespace Melverex
                 Netframework = "Cancel";
             }
 
-            if (LocalDB == "Proceed")
+            if (LocalDB == "Proceed" && LocalDBInstall == "Yes")
             {
                 LocalDBInstallation();
             }
-            else if (Netframework == "Proceed")
+            else if (Netframework == "Proceed" && NetframeworkInstall == "Yes")
             {
                 //APPLICATION DEPLOYEMNT
                 dotnetversiondownload();

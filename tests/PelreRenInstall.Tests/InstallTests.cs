@@ -114,6 +114,46 @@ namespace PelreRenInstall.Tests
             }
         }
 
+        // A prerequisite whose download fails, whose setup the user cancels or whose setup cannot start is tried once:
+        // the installer goes on to the product's setup and exits.
+        [Theory]
+        [InlineData(null, "Cancel", new string[0])]
+        [InlineData("missing", null, new[] { "PelreRen" })]
+        [InlineData("not a program", null, new[] { "PelreRen" })]
+        public void APrerequisiteThatFailsIsTriedOnce(string prerequisitePackages, string setupAnswer, string[] installed)
+        {
+            string setup = Path.Combine(Environment.GetEnvironmentVariable("PELREREN_SERVED"), "setup");
+            string[] packages = new[] { "Windows7", "Windows8" }
+                .SelectMany(folder => new[] { LocalDBFile, Downloads[1] }.Select(name => Path.Combine(setup, folder, name))).ToArray();
+            foreach (string package in packages)
+            {
+                if (prerequisitePackages == "missing")
+                    File.Delete(package);
+                else if (prerequisitePackages != null)
+                    File.WriteAllText(package, prerequisitePackages);
+            }
+            try
+            {
+                using (Process installer = Start(null, setupAnswer))
+                {
+                    bool exited = installer.WaitForExit(60000);
+                    if (!exited)
+                        installer.Kill();
+                    Assert.True(exited);
+                    Assert.Equal(0, installer.ExitCode);
+                }
+                Assert.Equal(installed, DisplayNames());
+            }
+            finally
+            {
+                foreach (string package in packages)
+                {
+                    // Every package is served as the same stand-in setup.
+                    File.Copy(Path.Combine(setup, "PelreRen.exe"), package, true);
+                }
+            }
+        }
+
         [Fact]
         public void NetFramework45IsInstalledOnlyForAFullKeyWithVersion45OrLaterAndInstall1()
         {
@@ -141,12 +181,16 @@ namespace PelreRenInstall.Tests
             }
         }
 
-        static Process Start(string proxy = null)
+        static Process Start(string proxy = null, string setupAnswer = null)
         {
             var start = new ProcessStartInfo("mono", "\"" + Program + "\"") { UseShellExecute = false };
             if (proxy != null)
             {
                 start.EnvironmentVariables["http_proxy"] = proxy;
+            }
+            if (setupAnswer != null)
+            {
+                start.EnvironmentVariables["PELREREN_SETUP"] = setupAnswer;
             }
             return Process.Start(start);
         }
