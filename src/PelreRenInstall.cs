@@ -456,9 +456,7 @@ namespace Melverex
                                         }
                                         catch (Exception ex)
                                         {
-                                            string err = "";
-                                            err = ex.Message;
-                                            MessageBox.Show(err);
+                                            MessageBox.Show(ex.Message);
                                         }
                                     }
                                 }
@@ -509,9 +507,7 @@ namespace Melverex
                                         }
                                         catch (Exception ex)
                                         {
-                                            string err = "";
-                                            err = ex.Message;
-                                            MessageBox.Show(err);
+                                            MessageBox.Show(ex.Message);
                                         }
 
                                     }
@@ -797,9 +793,7 @@ namespace Melverex
                         }
                         catch (Exception ex)
                         {
-                            string err = "";
-                            err = ex.Message;
-                            MessageBox.Show(err);
+                            MessageBox.Show(ex.Message);
                         }
                     }
                 }
@@ -938,9 +932,7 @@ namespace Melverex
                                         }
                                         catch (Exception ex)
                                         {
-                                            string err = "";
-                                            err = ex.Message;
-                                            MessageBox.Show(err);
+                                            MessageBox.Show(ex.Message);
                                         }
                                     }
                                 }
@@ -992,9 +984,7 @@ namespace Melverex
                                         }
                                         catch (Exception ex)
                                         {
-                                            string err = "";
-                                            err = ex.Message;
-                                            MessageBox.Show(err);
+                                            MessageBox.Show(ex.Message);
                                         }
                                     }
                                 }
