@@ -384,8 +384,7 @@ namespace Melverex
                 }
             }
 
-            string var = GetVersionFromRegistry();
-            if (var == "Installed")
+            if (GetVersionFromRegistry() == "Installed")
             {
                 Netframework = "Cancel";
             }
@@ -736,8 +735,7 @@ namespace Melverex
                 }
             }
 
-            string var = GetVersionFromRegistry();
-            if (var == "Installed")
+            if (GetVersionFromRegistry() == "Installed")
             {
                 Netframework = "Cancel";
             }
