@@ -122,7 +122,6 @@ namespace Melverex
             string version = "";
 
             // Opens the registry key for the .NET Framework entry.
-            List<string> lstnames = new List<string>();
             using (RegistryKey ndpKey =
                 Registry.LocalMachine.
                 OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
@@ -837,10 +836,6 @@ namespace Melverex
                             Thread.Sleep(250);
 
                         }
-                        string arguments1 = "";
-                        arguments1 = LocalDBInstall;
-                        string arguments2 = NetframeworkInstall;
-                        string arguments3 = ProductInstall;
                         process.Dispose();
                         Application.Exit();
                        
